@@ -1,0 +1,50 @@
+using System;
+using System.Windows.Data;
+using Mom2Win.Properties;
+
+namespace Mom2Win
+{
+    [ValueConversion(typeof(Int32), typeof(String))]
+    public class MomCapVoltageDataTypeToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            String result = "";
+            if ((Int32)value == Int32.MaxValue)
+            {
+                return Strings.ResourceManager.GetString("CapacitorDischarging");
+            }
+            if ((Int32)value == Int32.MinValue)
+            {
+                return Strings.ResourceManager.GetString("CapacitorCharging");
+            }
+            Int32 number = (Int32)value;
+
+            Int32 result32 = number * 10;
+
+
+            Double doubleValue = result32;
+
+            String unit;
+
+            if (result32 > 1000)
+            {
+                doubleValue = doubleValue / 1000;
+                unit = Strings.ResourceManager.GetString("VoltageUnitVolt");
+            }
+            else
+            {
+                unit = Strings.ResourceManager.GetString("VoltageUnitMilliVolt");
+            }
+            doubleValue = Formatter.RoundToThreeSignificantDigits(doubleValue);
+            result = doubleValue.ToString() + " " + unit;
+
+            return result;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
