@@ -7,7 +7,6 @@ using System.Resources;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
-using System.Windows.Media;
 using IMom2WinModel;
 using System.Diagnostics;
 using System.Linq;

@@ -221,11 +221,11 @@ namespace Mom2WinPresenter
 				}
 			}
 
-		private int messageBoxOKButtonHorizontalAlignment;
+		private HorizontalAlignment messageBoxOKButtonHorizontalAlignment;
 		/// <summary>
 		/// horizontal alignment of the OK button
 		/// </summary>
-		public int MessageBoxOKButtonHorizontalAlignment
+		public HorizontalAlignment MessageBoxOKButtonHorizontalAlignment
 			{
 			get { return messageBoxOKButtonHorizontalAlignment; }
 			set { 

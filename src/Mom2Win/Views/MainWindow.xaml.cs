@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using TraceLogWin;
 using Mom2WinPresenter;
 using Mom2Win.Properties;
 using System.Threading;

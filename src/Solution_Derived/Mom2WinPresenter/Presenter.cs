@@ -2,7 +2,6 @@ using System.Windows;
 using IMom2WinModel;
 using Mom2WinModel;
 using System.Windows.Markup;
-using Infragistics.Windows.DataPresenter;
 using System.Windows.Threading;
 
 namespace Mom2WinPresenter

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO.Ports;
 using System.Reflection;
-using System.Windows.Threading;
 
 namespace Mom2WinModel
 {
