@@ -1952,6 +1952,7 @@ namespace Mom2WinPresenter
                     dataHolder.ProgramSettings.PCDateTimeText = pcTime;
 
                     dataHolder.ProgramSettings.MomDateTimeText = Model.getMom2Time();
+                    dataHolder.ProgramSettings.MomDateTimeDiff = pcTime.Subtract(dataHolder.ProgramSettings.MomDateTimeText);
                 }
             }
             catch (ReadMomTimeException)
