@@ -91,6 +91,11 @@ namespace Mom2Win
             Close();
         }
 
+        private void DeleteDownloadedMeasurementsButton_Click(object sender, RoutedEventArgs e)
+        {
+            _presenter.deleteDownloadedMeasurements();
+        }
+
         private void saveTableSettings()
         {
             if(ColumnLabel.DisplayIndex < 0)
