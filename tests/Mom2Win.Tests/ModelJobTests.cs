@@ -54,7 +54,7 @@ namespace Mom2Win.Tests
                 Assert.Equal(ConnectionStatus.connected, s.Model.connStatus());
                 Assert.Contains("connecting " + s.Device.PortName + "    ", s.ConnectionEvents);
                 Assert.Contains("connected " + s.Device.PortName + " 1234567 R02 B R01A (build 0)", s.ConnectionEvents);
-                Assert.Equal(s.Device.PortName, WindowsRegistry.getPreferredComPort());
+                Mom2Session.WaitFor(() => WindowsRegistry.getPreferredComPort() == s.Device.PortName);    // remembered after the event
 
                 s.Model.disconnectFromMom2();
                 Assert.Equal(ConnectionStatus.disconnected, s.Model.connStatus());
