@@ -15,7 +15,7 @@ namespace Mom2Win
                 return result;
             }
             Int32 number = (Int32)value;
-            if (number < 0)
+            if (number < 0 || number.Equals(Int32.MaxValue))
             {
                 return result;
             }
