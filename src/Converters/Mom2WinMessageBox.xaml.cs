@@ -70,6 +70,7 @@ namespace Mom2Win
  
 
             _hideRequest = false;
+            _result = false;
             while (!_hideRequest)
             {
                 if (this.Dispatcher.HasShutdownStarted || this.Dispatcher.HasShutdownFinished)

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Resources;
+using System.Threading.Tasks;
 using IMom2WinModel;
 using Mom2Win.Stubs;
 using Mom2WinModel;
@@ -300,6 +301,14 @@ namespace Mom2Win.Tests
                 s.Device.ShuntResistance = 10.0;
                 s.Model.adjustCapacitorVoltage(evH, 410, 5);
                 Assert.Contains("cpd 410", s.Device.Received);
+
+                // a fully discharged capacitor reads 0 and is charged all the same
+                s.Device.CapVoltage = 0;
+                Task charge = Task.Run(() => s.Model.adjustCapacitorVoltage(evH, 2200, 5));
+                bool charged = charge.Wait(10000);
+                s.Model.cancelMeasureResistance(true);
+                Assert.True(charged);
+                Assert.Equal(2200, s.Device.CapVoltage);
                 s.Model.writeCalibrationDataForCurrentToEEPROM(0, corrected);
                 Assert.Equal(corrected, s.Model.readCalibrationFactorCurrent(0));
             }

@@ -650,7 +650,7 @@ namespace Mom2WinModel
                     e2.CapVoltage = measuredCapVoltage;
                     evH.Invoke(this, e2);
 
-                    if (measuredCapVoltage > 0 && Math.Abs((double)(measuredCapVoltage - lastMeasuredCapVoltage) / measuredCapVoltage) < 0.05)
+                    if (measuredCapVoltage == lastMeasuredCapVoltage || (measuredCapVoltage > 0 && Math.Abs((double)(measuredCapVoltage - lastMeasuredCapVoltage) / measuredCapVoltage) < 0.05))
                     {
                         // voltage has not changed since the last readung
                         if ((measuredCapVoltage >= upperMax) && (measuredCapVoltage <= lowerMax))
