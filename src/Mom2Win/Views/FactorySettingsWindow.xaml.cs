@@ -6,7 +6,7 @@ using Mom2WinPresenter;
 namespace Mom2Win
 {
     /// <summary>
-    /// Interaction logic for FactorySettings.xaml
+    /// Interaction logic for FactorySettingsWindow.xaml
     /// </summary>
     public partial class FactorySettingsWindow : Window
     {

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 namespace Mom2Win
 {
     /// <summary>
-    /// Interaction logic for ProgramSettings.xaml
+    /// Interaction logic for ProgramSettingsWindow.xaml
     /// </summary>
 
     public partial class ProgramSettingsWindow : Window
