@@ -620,8 +620,8 @@ namespace Mom2WinModel
         /// <param name="maxDeviation">Maximum deviation in percent that is accepted for the voltageGoal.</param>
         public void adjustCapacitorVoltage(MeasureResistanceProgressEventHandler evH, int voltageGoal, int maxDeviation)
         {
-            int lowerMax = (int)((voltageGoal / 10) * (1.0 + ((double)maxDeviation / 100.0)));
-            int upperMax = (int)((voltageGoal / 10) * (1.0 - ((double)maxDeviation / 100.0)));
+            int upperLimit = (int)((voltageGoal / 10) * (1.0 + ((double)maxDeviation / 100.0)));
+            int lowerLimit = (int)((voltageGoal / 10) * (1.0 - ((double)maxDeviation / 100.0)));
 
             string checkCap = "cms 1";
 
@@ -653,14 +653,14 @@ namespace Mom2WinModel
                     if (measuredCapVoltage == lastMeasuredCapVoltage || (measuredCapVoltage > 0 && Math.Abs((double)(measuredCapVoltage - lastMeasuredCapVoltage) / measuredCapVoltage) < 0.05))
                     {
                         // voltage has not changed since the last readung
-                        if ((measuredCapVoltage >= upperMax) && (measuredCapVoltage <= lowerMax))
+                        if ((measuredCapVoltage >= lowerLimit) && (measuredCapVoltage <= upperLimit))
                         {
                             ready = true;
                         }
                         else
                         {
                             string setCapVoltage;
-                            if (measuredCapVoltage >= lowerMax)
+                            if (measuredCapVoltage >= upperLimit)
                             {
                                 setCapVoltage = msgDischarge;
                             }

@@ -225,7 +225,7 @@ namespace Mom2WinPresenter
                 string pdfReaderReference = View.getStringFromResources("PageReferenceInManual");
 
                 string pdfReaderExcecutablePath = "";
-                bool pdFreaderFoundInOHReadInDefaultPath = Model.getPDFreaderExcecutablePath(out pdfReaderExcecutablePath);
+                bool pdfReaderIsAcrobat = Model.getPDFreaderExcecutablePath(out pdfReaderExcecutablePath);
                 if (string.IsNullOrWhiteSpace(pdfReaderExcecutablePath))
                 {
                     View.showMissingPDFreaderMessage(documentationPath);
@@ -234,7 +234,7 @@ namespace Mom2WinPresenter
 
                 // Open PDF file with the PDF reader
                 string parameters = "\"" + documentationPath + "\"";
-                if (pdFreaderFoundInOHReadInDefaultPath)
+                if (pdfReaderIsAcrobat)
                 {
                     parameters = "/A \"Page=" + pdfReaderReference + "\" \"" + documentationPath + "\"";
                 }
@@ -1007,9 +1007,9 @@ namespace Mom2WinPresenter
                 // Save settings for all users whenever the "Save settings" button is pressed.
                 for (int i = 1; i <= 3; i++)
                 {
-                    int intIsi = i - 1;
+                    int userIndex = i - 1;
 
-                    Hashtable hash = dataHolder.UserSettings.UserSettings[intIsi];
+                    Hashtable hash = dataHolder.UserSettings.UserSettings[userIndex];
 
                     int encodedExec = (Int32)hash["ExecutionState"];
                     int encodedLogMode = (Int32)hash["LogMode"];
@@ -1018,7 +1018,7 @@ namespace Mom2WinPresenter
                     int encodedPFunit = (Int32)hash["PFunit"];
                     int encodedPFlimit = (Int32)hash["PFlimit"];
 
-                    Model.writeUserSettings(intIsi, encodedLogMode, encodedPFmode,
+                    Model.writeUserSettings(userIndex, encodedLogMode, encodedPFmode,
                         encodedPFunit, encodedPFlimit, iMin, encodedExec);
                 }
             }
@@ -1580,14 +1580,14 @@ namespace Mom2WinPresenter
                 /*--- Initialize ---*/
                 int iResistanceMeasured;
                 int uResistanceMeasured;
-                int startVoltage = 5;
+                int maxDeviation = 5;
                 int maxVoltage = 2590;
                 Model.cancelMeasureResistance(false);
 
                 bool resistanceOK = false;
                 while (!resistanceOK)
                 {
-                    Model.adjustCapacitorVoltage(evH, voltageGoal, startVoltage);
+                    Model.adjustCapacitorVoltage(evH, voltageGoal, maxDeviation);
                     rMeasured = Model.measureResistanceWithDefinedCapVoltage(evH, gainU, factorU, gainI, factorI,
                         measureTime, out iResistanceMeasured, out uResistanceMeasured);
 
@@ -1700,11 +1700,11 @@ namespace Mom2WinPresenter
             int goalVoltage = 2200;
             int goalCurrent = 200;
             int rangeCurrentGoal = 350;
-            int currentRangeLowerLimit = 270;
-            int rangeVoltageLimit = 150000;
+            int voltageRange = 270;
+            int maxILimit = 150000;
 
             int rMeasured = measureResistanceWithDefinedCapVoltage(evH, gainU, factorU, gainI, factorI,
-                measureTime, goalVoltage, goalCurrent, rangeCurrentGoal, rangeVoltageLimit, currentRangeLowerLimit, false);
+                measureTime, goalVoltage, goalCurrent, rangeCurrentGoal, maxILimit, voltageRange, false);
 
             if (rMeasured.Equals(int.MaxValue))
             {
@@ -1758,12 +1758,12 @@ namespace Mom2WinPresenter
             int goalVoltage = 410;  // At least 3 V/270 A
             int goalCurrent = 20;   // At least 3 V/270 A
             int rangeCurrentGoal = 35;
-            int currentRangeLowerLimit = 270;
-            int rangeVoltageLimit = 500 * rangeCurrentGoal;
+            int voltageRange = 270;
+            int maxILimit = 500 * rangeCurrentGoal;
 
             int rMeasured = measureResistanceWithDefinedCapVoltage(evH, gainU, factorU, gainI, factorI,
-                measureTime, goalVoltage, goalCurrent, rangeCurrentGoal, rangeVoltageLimit,
-                currentRangeLowerLimit, false);
+                measureTime, goalVoltage, goalCurrent, rangeCurrentGoal, maxILimit,
+                voltageRange, false);
                 
 
             if (rMeasured.Equals(int.MaxValue))
@@ -1807,12 +1807,12 @@ namespace Mom2WinPresenter
             int goalVoltage = 2200;
             int goalCurrent = 200;
             int rangeCurrentGoal = 350;
-            int currentRangeLowerLimit = 270;
-            int rangeVoltageLimit = 150000;
+            int voltageRange = 270;
+            int maxILimit = 150000;
 
             // Verification
             int rMeasured = measureResistanceWithDefinedCapVoltage(evH, gainU, factorU, gainI, factorI,
-                measureTime, goalVoltage, goalCurrent, rangeCurrentGoal, rangeVoltageLimit, currentRangeLowerLimit, true);
+                measureTime, goalVoltage, goalCurrent, rangeCurrentGoal, maxILimit, voltageRange, true);
 
             if (rMeasured.Equals(int.MaxValue))
             {
@@ -1850,13 +1850,13 @@ namespace Mom2WinPresenter
             int goalVoltage = 410;  // At least 3 V/270 A
             int goalCurrent = 20;   // At least 3 V/270 A
             int rangeCurrentGoal = 35;
-            int currentRangeLowerLimit = 270;
-            int rangeVoltageLimit = 500 * rangeCurrentGoal;
+            int voltageRange = 270;
+            int maxILimit = 500 * rangeCurrentGoal;
 
             // Verification
             int rMeasured = measureResistanceWithDefinedCapVoltage(evH, gainU, factorU, gainI, factorI,
-                measureTime, goalVoltage, goalCurrent, rangeCurrentGoal, rangeVoltageLimit,
-                currentRangeLowerLimit, true);
+                measureTime, goalVoltage, goalCurrent, rangeCurrentGoal, maxILimit,
+                voltageRange, true);
 
             if (rMeasured.Equals(int.MaxValue))
             {

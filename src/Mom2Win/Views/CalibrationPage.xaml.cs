@@ -253,56 +253,56 @@ namespace Mom2Win
 
         private void UreferenceFirstRangeTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            TextBox checkBox = (TextBox)sender;
-            string tmpStr = checkBox.Name;
-            string str = checkBox.Text;
+            TextBox textBox = (TextBox)sender;
+            string tmpStr = textBox.Name;
+            string str = textBox.Text;
             if (str.Length > 0)
             {
-                checkValidInput(ref checkBox, 1800, 2200, "InvalidFirstRangeVoltage");
+                checkValidInput(ref textBox, 1800, 2200, "InvalidFirstRangeVoltage");
             }
         }
 
         private void UreferenceSecondRangeTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            TextBox checkBox = (TextBox)sender;
-            string tmpStr = checkBox.Name;
-            string str = checkBox.Text;
+            TextBox textBox = (TextBox)sender;
+            string tmpStr = textBox.Name;
+            string str = textBox.Text;
             if (str.Length > 0)
             {
-                checkValidInput(ref checkBox, 180, 220, "InvalidSecondRangeVoltage");
+                checkValidInput(ref textBox, 180, 220, "InvalidSecondRangeVoltage");
             }
         }
 
         private void UreferenceThirdRangeTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            TextBox checkBox = (TextBox)sender;
-            string tmpStr = checkBox.Name;
-            string str = checkBox.Text;
+            TextBox textBox = (TextBox)sender;
+            string tmpStr = textBox.Name;
+            string str = textBox.Text;
             if (str.Length > 0)
             {
-                checkValidInput(ref checkBox, 8, 110, "InvalidThirdRangeVoltage");
+                checkValidInput(ref textBox, 8, 110, "InvalidThirdRangeVoltage");
             }
         }
 
         private void RreferenceFirstShuntTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            TextBox checkBox = (TextBox)sender;
-            string tmpStr = checkBox.Name;
-            string str = checkBox.Text;
+            TextBox textBox = (TextBox)sender;
+            string tmpStr = textBox.Name;
+            string str = textBox.Text;
             if (str.Length > 0)
             {
-                checkValidInput(ref checkBox, 0.9, 1.1, "InvalidFirstShuntResistance");
+                checkValidInput(ref textBox, 0.9, 1.1, "InvalidFirstShuntResistance");
             }
         }
 
         private void RreferenceSecondShuntTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            TextBox checkBox = (TextBox)sender;
-            string tmpStr = checkBox.Name;
-            string str = checkBox.Text;
+            TextBox textBox = (TextBox)sender;
+            string tmpStr = textBox.Name;
+            string str = textBox.Text;
             if (str.Length > 0)
             {
-                checkValidInput(ref checkBox, 9, 11, "InvalidSecondShuntResistance");
+                checkValidInput(ref textBox, 9, 11, "InvalidSecondShuntResistance");
             }
         }
 

@@ -41,8 +41,8 @@ namespace Mom2Win
         /// <param name="e"></param>
         private void DeleteStatusCurrentRecordTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string dspt = this.DeleteStatusCurrentRecordTextBox.Text;
-            if (dspt.Equals("Finished") || dspt.Equals("Failed"))
+            string statusText = this.DeleteStatusCurrentRecordTextBox.Text;
+            if (statusText.Equals("Finished") || statusText.Equals("Failed"))
             {
                 Close();
             }
