@@ -19,7 +19,7 @@ namespace Mom2Win
             {
                 return result;
             }
-            Double doubleValue = (Double)number;
+            Double doubleValue = number;
 
             String unit;
 

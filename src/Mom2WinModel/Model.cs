@@ -620,8 +620,8 @@ namespace Mom2WinModel
         /// <param name="maxDeviation">Maximum deviation in percent that is accepted for the voltageGoal.</param>
         public void adjustCapacitorVoltage(MeasureResistanceProgressEventHandler evH, int voltageGoal, int maxDeviation)
         {
-            int upperLimit = (int)((voltageGoal / 10) * (1.0 + ((double)maxDeviation / 100.0)));
-            int lowerLimit = (int)((voltageGoal / 10) * (1.0 - ((double)maxDeviation / 100.0)));
+            int upperLimit = (int)((voltageGoal / 10) * (1.0 + (maxDeviation / 100.0)));
+            int lowerLimit = (int)((voltageGoal / 10) * (1.0 - (maxDeviation / 100.0)));
 
             string checkCap = "cms 1";
 
@@ -1554,7 +1554,6 @@ namespace Mom2WinModel
         {
             Hashtable htable = WindowsRegistry.getTableOfMeasurementsSettings();
 
-            int tableEntries = htable.Count;
 
             string currentColumn = "";
             bool ascending = true;
@@ -1744,7 +1743,7 @@ namespace Mom2WinModel
                 throw new MeasureBatteryVoltageException("sent: " + msg + ", response: " + s);
             }
 
-            return (int)batVoltage;
+            return batVoltage;
         }
 
         /// <summary>

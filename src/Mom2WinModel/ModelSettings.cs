@@ -29,7 +29,6 @@ namespace Mom2WinModel
             string subFolderName2 = "Programma";
             string appFolder = getAppPath();
 
-            bool fl = Directory.Exists(appFolder);
             string appPath = appFolder + "\\" + subFolderName2;
             if (!Directory.Exists(appPath))
             {

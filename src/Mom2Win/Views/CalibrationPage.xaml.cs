@@ -92,7 +92,6 @@ namespace Mom2Win
 
         private void TextBox_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            string strKey = e.Key.ToString();
             if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Tab)
             {
                 e.Handled = false;
@@ -254,7 +253,6 @@ namespace Mom2Win
         private void UreferenceFirstRangeTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             TextBox textBox = (TextBox)sender;
-            string tmpStr = textBox.Name;
             string str = textBox.Text;
             if (str.Length > 0)
             {
@@ -265,7 +263,6 @@ namespace Mom2Win
         private void UreferenceSecondRangeTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             TextBox textBox = (TextBox)sender;
-            string tmpStr = textBox.Name;
             string str = textBox.Text;
             if (str.Length > 0)
             {
@@ -276,7 +273,6 @@ namespace Mom2Win
         private void UreferenceThirdRangeTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             TextBox textBox = (TextBox)sender;
-            string tmpStr = textBox.Name;
             string str = textBox.Text;
             if (str.Length > 0)
             {
@@ -287,7 +283,6 @@ namespace Mom2Win
         private void RreferenceFirstShuntTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             TextBox textBox = (TextBox)sender;
-            string tmpStr = textBox.Name;
             string str = textBox.Text;
             if (str.Length > 0)
             {
@@ -298,7 +293,6 @@ namespace Mom2Win
         private void RreferenceSecondShuntTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             TextBox textBox = (TextBox)sender;
-            string tmpStr = textBox.Name;
             string str = textBox.Text;
             if (str.Length > 0)
             {

@@ -154,7 +154,6 @@ namespace Mom2Win
 
         private void MenuPage_KeyDown(object sender, KeyEventArgs e)
         {
-            Key keyPress = e.Key;
         }
         
     }

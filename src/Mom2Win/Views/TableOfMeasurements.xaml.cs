@@ -129,37 +129,28 @@ namespace Mom2Win
 
             if(settings != null && settings.Count == 12)
             {
-                bool temp = false;
-                temp = deserializeColumnSettings("ColumnLabel", (string)settings["ColumnLabel"], ref ColumnLabel);
-                if(temp)
+                if (deserializeColumnSettings("ColumnLabel", (string)settings["ColumnLabel"], ref ColumnLabel))
                     dirFound = true;
 
-                temp = deserializeColumnSettings("ColumnTimeStamp", (string)settings["ColumnTimeStamp"], ref ColumnTimeStamp);
-                if (temp)
+                if (deserializeColumnSettings("ColumnTimeStamp", (string)settings["ColumnTimeStamp"], ref ColumnTimeStamp))
                     dirFound = true;
 
-                temp = deserializeColumnSettings("ColumnMaxCurrent", (string)settings["ColumnMaxCurrent"], ref ColumnMaxCurrent);
-                if (temp)
+                if (deserializeColumnSettings("ColumnMaxCurrent", (string)settings["ColumnMaxCurrent"], ref ColumnMaxCurrent))
                     dirFound = true;
 
-                temp = deserializeColumnSettings("ColumnMinCurrent", (string)settings["ColumnMinCurrent"], ref ColumnMinCurrent);
-                if (temp)
+                if (deserializeColumnSettings("ColumnMinCurrent", (string)settings["ColumnMinCurrent"], ref ColumnMinCurrent))
                     dirFound = true;
 
-                temp = deserializeColumnSettings("ColumnMinCurrentLimit", (string)settings["ColumnMinCurrentLimit"], ref ColumnMinCurrentLimit);
-                if (temp)
+                if (deserializeColumnSettings("ColumnMinCurrentLimit", (string)settings["ColumnMinCurrentLimit"], ref ColumnMinCurrentLimit))
                     dirFound = true;
 
-                temp = deserializeColumnSettings("ColumnResistance", (string)settings["ColumnResistance"], ref ColumnResistance);
-                if (temp)
+                if (deserializeColumnSettings("ColumnResistance", (string)settings["ColumnResistance"], ref ColumnResistance))
                     dirFound = true;
 
-                temp = deserializeColumnSettings("ColumnPassFailLimit", (string)settings["ColumnPassFailLimit"], ref ColumnPassFailLimit);
-                if (temp)
+                if (deserializeColumnSettings("ColumnPassFailLimit", (string)settings["ColumnPassFailLimit"], ref ColumnPassFailLimit))
                     dirFound = true;
 
-                temp = deserializeColumnSettings("ColumnMeasureTime", (string)settings["ColumnMeasureTime"], ref ColumnMeasureTime);
-                if (temp)
+                if (deserializeColumnSettings("ColumnMeasureTime", (string)settings["ColumnMeasureTime"], ref ColumnMeasureTime))
                     dirFound = true;
 
                 double width;
