@@ -8,7 +8,7 @@ namespace Mom2WinModel
     public class MomMessages
     {
         /// <summary>
-        /// M: Real-time-clock:
+        /// Real-time-clock:
         /// Answer OK:
         /// 0 ymmddhhmmss
         /// </summary>
@@ -29,7 +29,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Charging Recording Unit
+        /// Charging Recording Unit
         /// Answer: 
         /// Status  Gain    MaxU    Factor[SP]
         /// (See xml file Kommandolista.xml for an explanation of the properties.)    
@@ -51,7 +51,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Charging Recording Unit
+        /// Charging Recording Unit
         /// Answer: 
         /// Status  Gain    MaxI    CalibrationFactor[SP]
         /// (See xml file Kommandolista.xml for an explanation of the properties.)    
@@ -74,7 +74,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Charging Recording Time
+        /// Charging Recording Time
         /// Answer: 
         /// Status  UnixTime[L]
         /// (See xml file Kommandolista.xml for an explanation of the properties.)    
@@ -102,7 +102,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Charging Measure Voltage
+        /// Charging Measure Voltage
         /// Answer: 
         /// Status  Voltage MaxU    MinU    SumU    CalibrationFactor[SP]   
         /// Offset[SP]      Iterations
@@ -125,7 +125,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: At start of a command "2xxx" indicates that some parameter
+        /// At start of a command "2xxx" indicates that some parameter
         /// in the command was wrong. (Like if for instance the serial number of
         /// the MOM-device handed over in the command string does not match the 
         /// serial number of the device).
@@ -145,7 +145,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Is voltage too high? Let the Charging device recover and then try again.
+        /// Is voltage too high? Let the Charging device recover and then try again.
         /// Please consult application notes, see instruction video.
         /// Answer: 
         /// 3   1 ###
@@ -164,7 +164,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Is current too high? Let the Charging device recover and then try again.
+        /// Is current too high? Let the Charging device recover and then try again.
         /// Please consult application notes, see instruction video.
         /// Answer: 
         /// 3   2 ###
@@ -183,7 +183,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: 4 > Charging in execution
+        /// 4 > Charging in execution
         /// Charging is on going, any Charging command other than CVE (interrupt Charging) gives this answer.
         /// Start queries ('charging device busy') are answered like this.
         /// </summary>
@@ -201,7 +201,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Check if teh answer starts with 0 to indicate OK.
+        /// Check if teh answer starts with 0 to indicate OK.
         /// </summary>
         /// <param name="response"></param>
         /// <returns></returns>
@@ -217,7 +217,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Set unaffected values to -1
+        /// Set unaffected values to -1
         /// </summary>
         /// <param name="response"></param>
         /// <param name="logMode"></param>
@@ -252,7 +252,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Charging battery system voltage.
+        /// Charging battery system voltage.
         /// </summary>
         /// <param name="response"></param>
         /// <param name="batteryVoltage"></param>
@@ -271,7 +271,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Charging Level 10a
+        /// Charging Level 10a
         /// </summary>
         /// <param name="response"></param>
         /// <param name="factor"></param>
@@ -290,7 +290,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Serial number as asked for.
+        /// Serial number as asked for.
         /// </summary>
         /// <param name="response"></param>
         /// <param name="factor"></param>
@@ -309,7 +309,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: MOM2 Software version and revision. Made to the analyzing application 
+        /// MOM2 Software version and revision. Made to the analyzing application 
         /// for presentation to the user.
         /// </summary>
         /// <param name="response"></param>
@@ -332,7 +332,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Use Regex to identify pattern.
+        /// Use Regex to identify pattern.
         /// </summary>
         /// <param name="expression"></param>
         /// <param name="pattern"></param>
@@ -345,7 +345,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Decode the answer to Read single log record (SRL).
+        /// Decode the answer to Read single log record (SRL).
         /// </summary>
         /// <param name="id"></param>
         /// <param name="response"></param>
@@ -370,7 +370,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Decode answer to a iteration item of the Read multiple records (MRX)
+        /// Decode answer to a iteration item of the Read multiple records (MRX)
         /// </summary>
         /// <param name="id"></param>
         /// <param name="response"></param>
@@ -399,7 +399,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Will decode one multline MsrItem.
+        /// Will decode one multline MsrItem.
         /// </summary>
         /// <param name="id"></param>
         /// <param name="measurement"></param>
@@ -495,7 +495,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Decode measurement answer (MRS).
+        /// Decode measurement answer (MRS).
         /// </summary>
         /// <param name="response"></param>
         /// <param name="records"></param>
@@ -514,7 +514,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Decode MDX.
+        /// Decode MDX.
         /// </summary>
         /// <param name="response"></param>
         /// <param name="recordPosition"></param>
@@ -544,7 +544,7 @@ namespace Mom2WinModel
 
 
         /// <summary>
-        /// M: Decode measuremnets.
+        /// Decode measuremnets.
         /// </summary>
         /// <param name="id"></param>
         /// <param name="response"></param>
@@ -604,7 +604,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Find the status code.
+        /// Find the status code.
         /// </summary>
         /// <param name="answer"></param>
         /// <returns></returns>
@@ -626,7 +626,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Status OK code.
+        /// Status OK code.
         /// </summary>
         /// <param name="answer"></param>
         /// <returns></returns>
@@ -640,7 +640,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Status code for 'record not found'.
+        /// Status code for 'record not found'.
         /// </summary>
         /// <param name="answer"></param>
         /// <returns></returns>
@@ -656,7 +656,7 @@ namespace Mom2WinModel
 
 
         /// <summary>
-        /// M: labelOrdinal is used to make the list of measurements sorted alphabetically on label.
+        /// labelOrdinal is used to make the list of measurements sorted alphabetically on label.
         /// </summary>
         /// <param name="msrmntLabel"></param>
         /// <returns></returns>
@@ -719,7 +719,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Decode the answer to measurement command CMR.
+        /// Decode the answer to measurement command CMR.
         /// </summary>
         /// <param name="response"></param>
         /// <param name="resistance">Output resistance (Average of last two readings.)</param>
@@ -732,7 +732,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Decode answer. Resistance value (average of last two readings)
+        /// Decode answer. Resistance value (average of last two readings)
         /// and more details is retreived.
         /// 
         /// Reply: 0 ### ### MAXI MINI MAXU MINU SUMR ITERATIONS

@@ -9,7 +9,7 @@ namespace Mom2WinModel
         private static readonly DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         /// <summary>
-        /// M: Converts the time of the MOM2 clock, six two-character fields "yy MM dd HH mm ss"
+        /// Converts the time of the MOM2 clock, six two-character fields "yy MM dd HH mm ss"
         /// separated by white space, to a DateTime.
         /// </summary>
         /// <param name="momTime"></param>
@@ -22,7 +22,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Converts a DateTime to the time format of the MOM2 clock, "yy MM dd HH mm ss".
+        /// Converts a DateTime to the time format of the MOM2 clock, "yy MM dd HH mm ss".
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
@@ -32,7 +32,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Converts seconds since 1970-01-01 UTC to the local time.
+        /// Converts seconds since 1970-01-01 UTC to the local time.
         /// </summary>
         /// <param name="unixTime"></param>
         /// <returns></returns>
@@ -42,7 +42,7 @@ namespace Mom2WinModel
         }
 
         /// <summary>
-        /// M: Converts a local time to seconds since 1970-01-01 UTC.
+        /// Converts a local time to seconds since 1970-01-01 UTC.
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
