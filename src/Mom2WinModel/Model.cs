@@ -838,24 +838,24 @@ namespace Mom2WinModel
         /// <returns>a table with the settings of the user</returns>
         public Hashtable readUserSettings(string user)
         {
-            int usUsr = Int32.Parse(user);
+            int userNo = Int32.Parse(user);
 
-            string xUsr;
+            string userIndex;
 
             if (user == "1")
             {
-                xUsr = "0";
+                userIndex = "0";
             }
             else if (user == "2")
             {
-                xUsr = "1";
+                userIndex = "1";
             }
             else
             {
-                xUsr = "2";
+                userIndex = "2";
             }
 
-            string msg = "sru " + xUsr;
+            string msg = "sru " + userIndex;
 
             string s = Connection.sendMessageWaitForAnswer(msg);
 
@@ -863,7 +863,7 @@ namespace Mom2WinModel
             if (MomMessages.decode_sru_response(s, out logMode, out pfMode, out pfUnit, out pfLimit, out iMin, out exState))
             {
                 Hashtable htable = new Hashtable();
-                htable.Add("User", usUsr);
+                htable.Add("User", userNo);
                 htable.Add("LogMode", logMode);
                 htable.Add("PFmode", pfMode);
                 htable.Add("PFunit", pfUnit);
@@ -1438,7 +1438,7 @@ namespace Mom2WinModel
         /// The format is a UTF8 encoded text file:
         /// 9C Resistor;4.306;4045;4044;95;0;10;03.07.2014, 18:02:34 +02:00
         /// </summary>
-        public void saveMeasurementsListToFile(string fileName, List <MsrItem> list, string fileType, ResourceManager resources, string serialNumber, string hwVersion, string swVersion)
+        public void saveMeasurementsListToFile(string fileName, List <MsrItem> list, string fileType, ResourceManager resources, string serialNumber, string mom2SoftwareVersion, string mom2WinSoftwareVersion)
         {
             using (StreamWriter OpenFile = new StreamWriter(fileName, false))
             {
@@ -1462,11 +1462,11 @@ namespace Mom2WinModel
 
                 lineZero += separator;
                 lineZero += resources.GetString("MLHhwVersion");
-                lineZero += hwVersion;
+                lineZero += mom2SoftwareVersion;
 
                 lineZero += separator;
                 lineZero += resources.GetString("MLHswVersion");
-                lineZero += swVersion;
+                lineZero += mom2WinSoftwareVersion;
 
                 lineZero += separator;
                 lineZero += separator;

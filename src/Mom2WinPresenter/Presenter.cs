@@ -838,7 +838,7 @@ namespace Mom2WinPresenter
         {
             try
             {
-                List<MsrItem> localMsrList = dataHolder.Measurements.MeasurementsList;
+                List<MsrItem> measurementsList = dataHolder.Measurements.MeasurementsList;
                 ResourceManager rm = View.getResourceManager();
                 String serialNumberString = dataHolder.Connection.SerialNumber;
                 String swVerInMom2 = dataHolder.Connection.SwVersion;
@@ -846,7 +846,7 @@ namespace Mom2WinPresenter
                 String formattedVersion = Model.decodeMom2WinVersion(Mom2WinVersion);
 
 
-                Model.saveMeasurementsListToFile(fname, localMsrList, fileType, rm, serialNumberString, swVerInMom2, formattedVersion);
+                Model.saveMeasurementsListToFile(fname, measurementsList, fileType, rm, serialNumberString, swVerInMom2, formattedVersion);
 
                 measurementTableSavedToFile = true;
             }
