@@ -83,7 +83,9 @@ namespace Mom2WinModel
                 throw new InvalidOperationException("Connect already in progress");
             }
             
-            ThreadPool.QueueUserWorkItem(new WaitCallback(connectImplThread), s);
+            connectThread = new Thread(new ParameterizedThreadStart(connectImplThread));
+            connectThread.Name = "ConnectToMOM2";
+            connectThread.Start(s);
 
         }
         
