@@ -346,8 +346,12 @@ namespace Mom2WinModel
                     communicationLogEvent(this, e);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                CommunicationLogEventArgs e3 = new CommunicationLogEventArgs();
+                e3.SentToMom2 = true;
+                e3.Message = "Batch file failed: " + ex.Message;
+                communicationLogEvent(this, e3);
             }
         }
 
@@ -1036,8 +1040,8 @@ namespace Mom2WinModel
                                 e.NuOfReocordsRead = nextMsrmtToProcess;
                                 e.Item = item;
                                 evH(this, e);
+                                nextMsrmtToProcess++;
                             }
-                            nextMsrmtToProcess++;
 
                             if (ready)
                             {

@@ -60,6 +60,10 @@ namespace Mom2Win.Tests
                 s.Model.disconnectFromMom2();
                 Assert.Equal(ConnectionStatus.disconnected, s.Model.connStatus());
                 Assert.StartsWith("disconnected", s.ConnectionEvents.Last());
+                // a second connect while the first is under way is refused
+                s.Model.connectToMom(s.Device.PortName);
+                Assert.Throws<InvalidOperationException>(() => s.Model.connectToMom(s.Device.PortName));
+                Mom2Session.WaitFor(() => s.Model.connStatus() == ConnectionStatus.connected);
             }
         }
 
@@ -358,6 +362,10 @@ namespace Mom2Win.Tests
                     Assert.Equal("42", s.Device.SerialNumber);
                     Assert.Equal(new[] { "PC: Start processing batch file: " + batch, "PC: sws 42", "MOM2: 0", "PC: Illegal command: this line is not a c ...", "PC: Batch file finished" },
                         s.Log.Skip(s.Log.Length - 5));
+
+                    File.Delete(batch);
+                    s.Model.runBatchFile(batch);
+                    Mom2Session.WaitFor(() => s.Log.Last().StartsWith("PC: Batch file failed: "));
                 }
             }
             finally
