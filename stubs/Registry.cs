@@ -80,6 +80,11 @@ namespace Microsoft.Win32
             }
         }
 
+        // kept in memory: no handle to release
+        public void Close()
+        {
+        }
+
         public string[] GetSubKeyNames()
         {
             lock (subKeys)

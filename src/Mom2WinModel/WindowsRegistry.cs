@@ -341,13 +341,14 @@ namespace Mom2WinModel
 
         public static void saveTableOfMeasurementsSettings(Hashtable hTable)
         {
+            RegistryKey mom2Win = registryRoot.OpenSubKey(mom2SubKey(), true);
             foreach (DictionaryEntry kvp in hTable)
             {
                 string key = kvp.Key.ToString();
                 string value = kvp.Value.ToString();
-                RegistryKey mom2Win = registryRoot.OpenSubKey(mom2SubKey(), true);
                 mom2Win.SetValue(key, value);
             }
+            mom2Win.Close();
 
         }
 
