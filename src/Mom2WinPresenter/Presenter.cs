@@ -212,9 +212,10 @@ namespace Mom2WinPresenter
         /// </summary>
         public void showDocumentation()
         {
+            string documentationPath = "";
             try
             {
-                string documentationPath = getPathToDocumentation();
+                documentationPath = getPathToDocumentation();
 
                 if (string.IsNullOrWhiteSpace(documentationPath))
                 {
@@ -241,7 +242,11 @@ namespace Mom2WinPresenter
 
                 Process.Start(new ProcessStartInfo(pdfReaderExcecutablePath, parameters));
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                errorLogToFile(e.ToString());
+                View.showMissingPDFreaderMessage(documentationPath);
+            }
         }
 
         /// <summary>
