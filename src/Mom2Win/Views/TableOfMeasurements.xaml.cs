@@ -72,6 +72,7 @@ namespace Mom2Win
                 }
                 catch(InvalidOperationException)
                 {
+                    _presenter.SaveFileDialogIsOpen = false;
                 }
         }
 
