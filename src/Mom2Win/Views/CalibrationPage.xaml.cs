@@ -104,7 +104,7 @@ namespace Mom2Win
             {
                 e.Handled = false;
             }
-            else if ((e.Key >= Key.D0) && (e.Key <= Key.D9))
+            else if ((e.Key >= Key.D0) && (e.Key <= Key.D9) && (Keyboard.Modifiers & ModifierKeys.Shift) == 0)
             {
                 e.Handled = false;
             }
